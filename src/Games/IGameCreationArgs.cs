@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace CGWeb.Games
+{
+    public interface IGameCreationArgs
+    {
+        int RequiredPlayers { get; }
+    }
+}
