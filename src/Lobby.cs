@@ -283,6 +283,8 @@ namespace CGWeb {
                 gameroom.PlayersReadyStates[user] = true;
                 user.PlayerState = PlayerState.Queued;
                 if (gameStartingHandler != null) {
+                    // Removed first, so the handler runs once however many players queue.
+                    gameroom.GameStarting -= gameStartingHandler;
                     gameroom.GameStarting += gameStartingHandler;
                 }
 

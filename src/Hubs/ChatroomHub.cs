@@ -58,8 +58,7 @@ namespace CGWeb.Hubs {
             var user = Context.User as User;
             var otherUser = Lobby.Instance.FindUserByName(username);
             if (otherUser != null) {
-                // A time zone offset of 0 is passed here rather than the sender's time zone.
-                string message = ServiceManager.MessageCenter.FormatCommon(user, DateTime.UtcNow, 0, text);
+                string message = ServiceManager.MessageCenter.FormatWhisper(user, DateTime.UtcNow, user.TimeZone, text);
                 Clients.Client(otherUser.ConnectionId).whispered(message);
             }
         }

@@ -142,10 +142,7 @@ namespace CGWeb.Hubs
 				//Deserialize mode, create an instance of the desired game and create a room with it
 				var args = serializer.Deserialize(input, gameInfo.GameCreationArgsType) as IGameCreationArgs;
 				var game = gameInfo.Activator(args);
-				var result = Lobby.Instance.TryCreateCustomGame(user, roomName, game);
-				if (result.HasSucceeded)
-					result.Data.GameStarting += NotifyGameStarting;
-				return result;
+				return Lobby.Instance.TryCreateCustomGame(user, roomName, game);
 			}
 		}
 
@@ -185,12 +182,7 @@ namespace CGWeb.Hubs
 		public IActionResult<UserRoom> TryJoinGameroom(string gameroomId)
 		{
 			var room = Lobby.Instance.FindGameroom(gameroomId);
-			var result = HubHelper.JoinRoom(Context.User as User, room);
-			if (result.HasSucceeded)
-			{
-				room.GameStarting += NotifyGameStarting;
-			}
-			return result;
+			return HubHelper.JoinRoom(Context.User as User, room);
 		}
 		/// <summary>
 		/// Allows the user to leave the gameroom it is connected to.

@@ -103,6 +103,10 @@ namespace CGWeb.Hubs
 		{
 			args.UserRoom.UserJoined += NotifyUserJoined;
 			args.UserRoom.UserLeft += NotifyUserLeft;
+			// Whoever is in the room already (its creator) joined before these handlers were hooked.
+			var hub = args.UserRoom is Chatroom ? ChatHubContext : GameHubContext;
+			foreach (var user in args.UserRoom)
+				hub.Groups.Add(user.ConnectionId, args.UserRoom.Id);
 		}
 		private static void NotifyUserJoined(object source, UserEventArgs args)
 		{
@@ -196,10 +200,7 @@ namespace CGWeb.Hubs
 				GameHubContext.Groups.Remove(oldConnectionId, gameroom.Id);
 				GameHubContext.Groups.Add(newConnectionId, gameroom.Id);
 
-				var gameInfo = ServiceManager.ResolveGame(gameroom.Game.Name);
-				// This lookup uses the raw type name rather than the name GetGameHubContext works
-				// out from the HubName attribute.
-				var hub = GlobalHost.ConnectionManager.GetHubContext(gameInfo.GameHubType.Name);
+				var hub = GetGameHubContext(gameroom);
 
 				hub.Groups.Remove(oldConnectionId, gameroom.Id);
 				hub.Groups.Add(newConnectionId, gameroom.Id);
