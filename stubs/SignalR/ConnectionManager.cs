@@ -14,6 +14,7 @@ namespace Microsoft.AspNet.SignalR
     public class ConnectionManager
     {
         private readonly ConcurrentDictionary<string, HubContext> contexts = new ConcurrentDictionary<string, HubContext>(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<string, Type> hubTypes = new ConcurrentDictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         private readonly ConcurrentDictionary<string, ConcurrentQueue<HubMessage>> connections = new ConcurrentDictionary<string, ConcurrentQueue<HubMessage>>();
 
         public IHubContext GetHubContext<T>() where T : IHub
@@ -40,10 +41,20 @@ namespace Microsoft.AspNet.SignalR
 
         internal Type FindHubType(string hubName)
         {
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(assembly => LoadableTypes(assembly))
-                .FirstOrDefault(type => typeof(Hub).IsAssignableFrom(type) && !type.IsAbstract &&
-                    string.Equals(GetHubName(type), hubName, StringComparison.OrdinalIgnoreCase));
+            Type found;
+            if (!hubTypes.TryGetValue(hubName, out found))
+            {
+                found = AppDomain.CurrentDomain.GetAssemblies()
+                    .SelectMany(assembly => LoadableTypes(assembly))
+                    .FirstOrDefault(type => typeof(Hub).IsAssignableFrom(type) && !type.IsAbstract &&
+                        string.Equals(GetHubName(type), hubName, StringComparison.OrdinalIgnoreCase));
+                if (found != null)
+                {
+                    hubTypes[hubName] = found;
+                }
+            }
+
+            return found;
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
