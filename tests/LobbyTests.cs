@@ -44,6 +44,12 @@ namespace CGWeb.Tests {
             var ticket = new FormsAuthenticationTicket(alice.Name, false, 10);
             request.Cookies.Add(new HttpCookie(FormsAuthentication.FormsCookieName, FormsAuthentication.Encrypt(ticket)));
             Assert.Same(alice.User, authenticator.Authenticate(new CGWebRequest(request)));
+            var expired = new FormsAuthenticationTicket(1, alice.Name, System.DateTime.Now.AddMinutes(-20), System.DateTime.Now.AddMinutes(-10), false, string.Empty);
+            foreach (var value in new[] { FormsAuthentication.Encrypt(expired), string.Empty, "garbage", "AAAA" }) {
+                var cookieRequest = new HttpRequest(string.Empty, "http://localhost/", string.Empty);
+                cookieRequest.Cookies.Add(new HttpCookie(FormsAuthentication.FormsCookieName, value));
+                Assert.Null(authenticator.Authenticate(new CGWebRequest(cookieRequest)));
+            }
             Assert.Same(alice.User, authenticator.Authenticate(new CGWebRequest(new HttpRequest(string.Empty, "http://localhost/", "username=" + alice.Name))));
             Assert.Same(alice.User, authenticator.Authenticate(new CGWebRequest(new HttpRequest(string.Empty, "http://localhost/", "user=" + alice.Name))));
             Assert.Null(authenticator.Authenticate(new CGWebRequest(new HttpRequest(string.Empty, "http://localhost/", "user=nobody"))));

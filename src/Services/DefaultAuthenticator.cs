@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Web;
 using System.Web.Security;
 
 namespace CGWeb.Services
@@ -11,8 +13,16 @@ namespace CGWeb.Services
             if (request.Cookies.AllKeys.Contains(FormsAuthentication.FormsCookieName))
             {
                 var cookie = request.Cookies[FormsAuthentication.FormsCookieName];
-                var ticket = FormsAuthentication.Decrypt(cookie.Value);
-                if (!string.IsNullOrEmpty(ticket.Name))
+                FormsAuthenticationTicket ticket = null;
+                try
+                {
+                    ticket = FormsAuthentication.Decrypt(cookie.Value);
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is HttpException)
+                {
+                    //an empty or malformed cookie names nobody
+                }
+                if (ticket != null && !ticket.Expired && !string.IsNullOrEmpty(ticket.Name))
                 {
                     return Lobby.Instance.FindUserByName(ticket.Name) ?? Lobby.Instance.FindUserById(ticket.Name);
                 }
