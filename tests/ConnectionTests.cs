@@ -49,11 +49,14 @@ namespace CGWeb.Tests {
                 Assert.Equal(200, bob.Status("disconnect", "lobby"));
                 Assert.Equal(200, bob.Status("reconnect", "lobby"));
                 Assert.Equal(200, alice.Status("disconnect", "lobby"));
-                for (int i = 0; i < 40 && alice.User.IsLoggedOn; i++) {
+                var aboutToLogOff = (System.Collections.IDictionary)module.GetType().GetField("aboutToLogOff", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
+                for (int i = 0; i < 40 && (alice.User.IsLoggedOn || aboutToLogOff.Contains(alice.User)); i++) {
                     Thread.Sleep(100);
                 }
 
                 Assert.False(alice.User.IsLoggedOn);
+                // Once logged off, the user is no longer waited for.
+                Assert.False(aboutToLogOff.Contains(alice.User));
                 Assert.True(bob.User.IsLoggedOn);
             } finally {
                 ServiceManager.Settings = settings;

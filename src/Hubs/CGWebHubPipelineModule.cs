@@ -29,6 +29,8 @@ namespace CGWeb.Hubs {
                                    select pair.Key;
                 foreach (var user in offlineUsers) {
                     user.LogOff();
+                    DateTime outDateTime;
+                    this.aboutToLogOff.TryRemove(user, out outDateTime);
                 }
                 };
             this.timer.Start();
