@@ -45,6 +45,7 @@ namespace CGWeb.Tests {
             Assert.False(key.Equals(new MultiKey<int, string>(1, "b")));
             Assert.False(key.Equals(new MultiKey<int, string>(2, "a")));
             Assert.Equal(key.GetHashCode(), new MultiKey<int, string>(1, "a").GetHashCode());
+            Assert.Equal(new MultiKey<int, string>(1, null).GetHashCode(), new MultiKey<int, string>(1, null).GetHashCode());
         }
     }
 }

@@ -7,7 +7,7 @@ namespace CGWeb.Utilities
             int hash = 17;
             foreach (object arg in args)
             {
-                hash = hash*23 + arg.GetHashCode();
+                hash = hash*23 + (arg == null ? 0 : arg.GetHashCode());
             }
             return hash;
         }
@@ -31,11 +31,16 @@ namespace CGWeb.Utilities
             return Hasher.Hash(Key1, Key2);
         }
 
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as MultiKey<TKey1, TKey2>);
+        }
+
         public bool Equals(MultiKey<TKey1, TKey2> other)
         {
-            if (Key1.Equals(other.Key1))
+            if (other != null && System.Collections.Generic.EqualityComparer<TKey1>.Default.Equals(Key1, other.Key1))
             {
-                return Key2.Equals(other.Key2);
+                return System.Collections.Generic.EqualityComparer<TKey2>.Default.Equals(Key2, other.Key2);
             }
             return false;
         }
