@@ -124,19 +124,20 @@ namespace CGWeb {
                 throw new ArgumentNullException("user");
             }
 
-            // The check and the two Adds are separate steps, so two concurrent log-ons with the
-            // same key can both pass the check. The second Add then throws instead of returning a
-            // failed result.
-            if (this.FindUserByName(user.Name) == null && this.FindUserById(user.Entity.Id) == null) {
-                this.usernameToLoggedUsers.Add(user.Entity.Name, user);
-                this.userIDToLoggedUsers.Add(user.Entity.Id, user);
-                // UserJoined is raised before the state becomes Online, so handlers still see the
-                // previous connection state.
-                this.OnUserJoined(new UserEventArgs(user));
-                user.ConnectionState = ConnectionState.Online;
-                return new DefaultActionResult(true, string.Empty);
-            } else {
-                return new DefaultActionResult(false, ServerErrorMessages.DuplicateNameOrId);
+            // The check and the two Adds are one step under the lock, so of two concurrent log-ons
+            // with the same key the second is refused.
+            lock (this.usernameToLoggedUsers) {
+                if (this.FindUserByName(user.Name) == null && this.FindUserById(user.Entity.Id) == null) {
+                    this.usernameToLoggedUsers.Add(user.Entity.Name, user);
+                    this.userIDToLoggedUsers.Add(user.Entity.Id, user);
+                    // UserJoined is raised before the state becomes Online, so handlers still see the
+                    // previous connection state.
+                    this.OnUserJoined(new UserEventArgs(user));
+                    user.ConnectionState = ConnectionState.Online;
+                    return new DefaultActionResult(true, string.Empty);
+                } else {
+                    return new DefaultActionResult(false, ServerErrorMessages.DuplicateNameOrId);
+                }
             }
         }
 
