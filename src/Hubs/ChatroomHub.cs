@@ -5,7 +5,7 @@ namespace CGWeb.Hubs {
     using Microsoft.AspNet.SignalR.Hubs;
 
     [HubName("chat")]
-    [Authorize(Roles = "Admin, Player, Chatter, Guest", RequireOutgoing = true)]
+    [Authorize(Roles = RoleManager.ChatHubRoles, RequireOutgoing = true)]
     public class ChatroomHub : Hub {
         public IActionResult<Chatroom> TryCreateChatroom(string name) {
             var user = Context.User as User;

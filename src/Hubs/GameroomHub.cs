@@ -13,7 +13,7 @@ namespace CGWeb.Hubs
 	/// <summary>
 	/// Handles communication regarding <see cref="UserRoom"/>s hosting games and their state. This class can not be inherited.
 	/// </summary>
-	[Authorize(Users = "", Roles = "Admin, Player, Guest", RequireOutgoing = true), HubName("games")]
+	[Authorize(Users = "", Roles = RoleManager.GameroomHubRoles, RequireOutgoing = true), HubName("games")]
 	public class GameroomHub : Hub
 	{
 		private static readonly JsonSerializer serializer = new JsonSerializer();
