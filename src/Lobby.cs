@@ -335,15 +335,13 @@ namespace CGWeb {
             }
 
             if (!user.CanCreateRoom()) {
-                string errorMessage = ServerErrorMessages.AttemptToCreateRoomTooSoon;
-                return new ParameterizedActionResult<Gameroom>(false, errorMessage, null);
+                return new ParameterizedActionResult<Gameroom>(false, ServerErrorMessages.AttemptToCreateRoomTooSoon, null);
             }
 
             var room = new Gameroom(gameroomName, game);
             var result = room.TryConnectUser(user);
             if (result.HasSucceeded) {
-                // Lobby.Instance is used here, which is the same object as this once Init has run.
-                Lobby.Instance.customGamerooms.Add(room.Id, room);
+                this.customGamerooms.Add(room.Id, room);
                 // Updating the time here is what CanCreateRoom later checks when throttling
                 // repeated creations.
                 user.LastRoomCreated = DateTime.UtcNow;
@@ -379,8 +377,7 @@ namespace CGWeb {
             }
 
             if (!user.CanCreateRoom()) {
-                string errorMessage = ServerErrorMessages.AttemptToCreateRoomTooSoon;
-                return new ParameterizedActionResult<Chatroom>(false, errorMessage, null);
+                return new ParameterizedActionResult<Chatroom>(false, ServerErrorMessages.AttemptToCreateRoomTooSoon, null);
             }
 
             var chatroom = new Chatroom(name);

@@ -107,8 +107,7 @@ namespace CGWeb.Hubs
 				};
 			// Clients get gameEnded and leave the groups 10 seconds later, giving the end screen
 			// time before group messages stop; the handlers are unhooked right away.
-			TimeSpan delay = TimeSpan.FromSeconds(10);
-			Task.Delay(delay).ContinueWith(param => task());
+			Task.Delay(TimeSpan.FromSeconds(10)).ContinueWith(param => task());
 
 			UnhookEvents(gameroom);
 		}
@@ -131,7 +130,7 @@ namespace CGWeb.Hubs
 		/// <param name="mode">Serialized object containg creation parameters.</param>
 		public IActionResult<Gameroom> TryCreateCustomGameroom(string roomName, string gameName, string mode)
 		{
-			var user = (Context.User as User);
+			var user = Context.User as User;
 			var gameInfo = ServiceManager.ResolveGame(gameName);
 
 			if (gameInfo == null)
@@ -153,7 +152,7 @@ namespace CGWeb.Hubs
 		/// <param name="usernames">Usernames of the invited users.</param>
 		public void InviteToGameroom(params string[] usernames)
 		{
-			var user = (Context.User as User);
+			var user = Context.User as User;
 			// Invitations are only sent from an active room that has not started; unknown
 			// usernames are skipped silently.
 			if (user.PlayerState != PlayerState.InGameroom)

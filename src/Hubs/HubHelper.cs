@@ -114,7 +114,7 @@ namespace CGWeb.Hubs
 			var room = source as UserRoom;
 
 			IHubContext hub;
-			if ((room as Chatroom) != null)
+			if (room is Chatroom)
 			{
 				hub = ChatHubContext;
 			}
@@ -134,7 +134,7 @@ namespace CGWeb.Hubs
 			var room = source as UserRoom;
 
 			IHubContext hub;
-			if ((room as Chatroom) != null)
+			if (room is Chatroom)
 			{
 				hub = ChatHubContext;
 			}
@@ -168,7 +168,7 @@ namespace CGWeb.Hubs
 			var type = info.GameHubType;
 			// The default hub name is the type name with its first letter lowercased; a HubName
 			// attribute overrides it, for example a type "ChessHub" becomes "chessHub".
-			var hubName = char.ToLower(info.GameHubType.Name[0], CultureInfo.InvariantCulture) + type.Name.Substring(1);
+			var hubName = char.ToLower(type.Name[0], CultureInfo.InvariantCulture) + type.Name.Substring(1);
 
 			var hubAttributes = type.GetCustomAttributes(typeof(HubNameAttribute), false);
 			if (hubAttributes.Length > 0)
