@@ -249,7 +249,7 @@ namespace CGWeb.Hubs
 		/// Allows a <see cref="Gameroom"/> owner to kick a user from its gameroom.
 		/// </summary>
 		/// <param name="username">Name of the user.</param>
-		/// <param name="reason">ServerKick reason.</param>
+		/// <param name="reason">Kick reason.</param>
 		public void KickPlayer(string username, string reason)
 		{
 			if (username == null)
